@@ -1,0 +1,32 @@
+using System;
+using Windows.Foundation;
+using Windows.Foundation.Collections;
+
+namespace DryFireAgentConnection
+{
+    /// <summary>
+    /// Payload for AgentEvent: the connection id and the text, either relayed from the service or a
+    /// locally raised "!" command.
+    /// </summary>
+    public sealed class AgentEventArgs
+    {
+        private int Connection;
+        private String Data;
+    
+        public AgentEventArgs(int conn, String data)
+        {
+            Connection = conn;
+            Data = data;
+        }
+    
+        public String GetData()
+        {
+            return Data;
+        }
+    
+        public int GetConnection()
+        {
+            return Connection;
+        } 
+    }
+}

@@ -12,7 +12,7 @@ namespace DryFireAgentConnection
     [global::Windows.Foundation.Metadata.AllowForWeb]
     public sealed class AgentConnection
     {
-        private event EventHandler<AgentEventArgs> AgentEvent;
+        public event EventHandler<AgentEventArgs> AgentEvent;
         private double HostWidth;
         private double HostHeight;
         private uint ScreenWidth;

@@ -27,7 +27,7 @@ while ((line = Console.ReadLine()) != null)
         continue;
     }
     ParameterInfo[] parameters = method.GetParameters();
-    String[] arguments = words.Length > 1 ? words[1].Split(' ', Math.Max(parameters.Length, 1)) : new String[0];
+    String[] arguments = words.Length > 1 ? words[1].Split(' ', parameters.Length) : new String[0];
     try
     {
         object result = method.Invoke(agent, parameters

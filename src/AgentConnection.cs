@@ -109,8 +109,7 @@ namespace DryFireAgentConnection
                     // Copies the delegate so a handler removed between the null check and the call
                     // cannot cause a null invoke.
                     var handler = this.AgentEvent;
-                    var eventArgs = new AgentEventArgs(connection, rx.ToString());
-                    handler(this, eventArgs);
+                    handler(this, new AgentEventArgs(connection, rx.ToString()));
                 }
             }
         }

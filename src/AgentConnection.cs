@@ -97,12 +97,12 @@ namespace DryFireAgentConnection
 
             // A message without "cnx" is reported with connection 0. Int32.Parse throws if the
             // value is not an integer string.
-            if (args.Request.Message.ContainsKey("cnx") && args.Request.Message.TryGetValue("cnx", out object cnx))
+            if (args.Request.Message.TryGetValue("cnx", out object cnx))
             {
                 connection = Int32.Parse(cnx.ToString());
             }
             // Only messages carrying "rx" raise AgentEvent; any other keys are dropped.
-            if (args.Request.Message.ContainsKey("rx") && args.Request.Message.TryGetValue("rx", out object rx))
+            if (args.Request.Message.TryGetValue("rx", out object rx))
             {
                 if (this.AgentEvent != null)
                 {

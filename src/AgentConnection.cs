@@ -153,7 +153,7 @@ namespace DryFireAgentConnection
             // become '?'.
             if (data.StartsWith("savebin:"))
             {
-                byte[] dataBytes = ASCIIEncoding.ASCII.GetBytes(data);
+                byte[] dataBytes = Encoding.ASCII.GetBytes(data);
                 AgentSendBinary("bin", dataBytes);
                 return 0;
             }

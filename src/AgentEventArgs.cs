@@ -1,6 +1,4 @@
 using System;
-using Windows.Foundation;
-using Windows.Foundation.Collections;
 
 namespace DryFireAgentConnection
 {

@@ -200,7 +200,7 @@ namespace DryFireAgentConnection
         /// async void: callers cannot await it, and an exception from SendMessageAsync is not
         /// returned to the caller.
         /// </summary>
-        protected async void AgentSend(String key, String data)
+        private async void AgentSend(String key, String data)
         {
             var newMessage = new ValueSet();
             newMessage.Add(key, data);
@@ -217,7 +217,7 @@ namespace DryFireAgentConnection
             }
         }
     
-        protected async void AgentSendBinary(String key, byte[] data)
+        private async void AgentSendBinary(String key, byte[] data)
         {
             var newMessage = new ValueSet();
             newMessage.Add(key, data);
